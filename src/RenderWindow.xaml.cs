@@ -1,10 +1,8 @@
-using LormeLix.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using LormeLix.WebRtc;
 using System.Net.NetworkInformation;
 
 using WebRtc.NET.Utils;

@@ -8,7 +8,7 @@ using WebRtc.NET.Utils;
 
 namespace LormeLix
 {
-    public delegate void SocketClientServiceCallback(SocketClientService context, string message);
+    public delegate void SocketClientServiceCallback(SocketClientService context, object message);
 
     /// <summary>
     /// Line-based TCP client. Every message sent ends in \r\n, and every message received is cut at

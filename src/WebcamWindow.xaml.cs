@@ -36,7 +36,7 @@ namespace LormeLix
                 // Back stops the picture share and restarts the camera service before showing the
                 // webcam grid again.
                 Service.Stop();
-                ((Application.Current.MainWindow as MainWindow).DataContext as ServiceManager).StartService(ServiceMode.Camera, startMediaShare: true);
+                ((Application.Current.MainWindow as MainWindow).DataContext as ServiceManager).StartService(ServiceMode.Camera, directCast: true);
                 BorderCapture.Visibility = Visibility.Hidden;
                 GridWebcam.Visibility = Visibility.Visible;
             };
@@ -93,6 +93,7 @@ namespace LormeLix
 
         private void ButtonMic_Click(object sender, RoutedEventArgs e)
         {
+            MicEnable = !MicEnable;
             ((Application.Current.MainWindow as MainWindow).DataContext as ServiceManager).SetAudioEnable();
         }
 
