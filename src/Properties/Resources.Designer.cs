@@ -238,7 +238,7 @@ namespace LormeLix.Properties {
         }
         
         /// <summary>
-        ///   查詢類似 Approve 的當地語系化字串。
+        ///   查詢類似 Deny 的當地語系化字串。
         /// </summary>
         public static string Dialog_Approve_Deny {
             get {

@@ -1,0 +1,12 @@
+namespace LormeLix
+{
+    public enum ServiceMode
+    {
+        None,
+        Image,
+        Video,
+        Mirror,
+        Camera,
+        Display,
+    }
+}
