@@ -179,6 +179,9 @@ namespace LormeLix
                 StateObject state = (StateObject)iar.AsyncState;
                 try
                 {
+                    // No byte read means the connection is closed: reading stops, and the heartbeat
+                    // reports the loss unless the client is closing.
+                    if (clientSocket.EndReceive(iar) == 0) return;
                     // Bytes gather until they decode to a whole character. While they decode to
                     // U+FFFD alone, the character counts as incomplete and the next byte is
                     // awaited.
