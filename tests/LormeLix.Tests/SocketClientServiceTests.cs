@@ -55,8 +55,9 @@ namespace LormeLix.Tests
             Assert.Equal(Config.socketHi, await peer.ReadLineAsync());
             await peer.WriteLineAsync(Config.socketAck);
 
-            await peer.WriteLineAsync("{\"type\":\"hostInfo\",\"matchCode\":1}");
-            Assert.Equal("receive:{\"type\":\"hostInfo\",\"matchCode\":1}", NextEvent(e => e.StartsWith("receive:{")));
+            // A name of several-byte characters arrives whole although bytes are read one by one.
+            await peer.WriteLineAsync("{\"type\":\"hostInfo\",\"matchCode\":1,\"ifpName\":\"會議室 1\"}");
+            Assert.Equal("receive:{\"type\":\"hostInfo\",\"matchCode\":1,\"ifpName\":\"會議室 1\"}", NextEvent(e => e.StartsWith("receive:{")));
             Assert.True(client.IsAvailable);
             Assert.DoesNotContain(_events, e => e.StartsWith("error"));
             client.Stop();
