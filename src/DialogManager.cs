@@ -18,7 +18,7 @@ namespace LormeLix
 
         public static void Register(Window dialog, Type type)
         {
-            if (Dialog != null && Dialog.IsLoaded)
+            if (Dialog != null && Dialog.IsVisible)
             {
                 Dialog.Close();
             }

@@ -20,11 +20,9 @@ namespace LormeLix
                 Text = Resources.Window_Main_Title,
                 ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(),
             };
-            _notifyIcon.ContextMenuStrip.Items.Add(Resources.Dialog_Leave, null, (s, e) =>
-            {
-                _notifyIcon.Dispose();
-                Application.Current.Shutdown();
-            });
+            _notifyIcon.ContextMenuStrip.Items.Add(Resources.Dialog_Leave, null, (s, e) => Application.Current.Shutdown());
+            // Every way out of the application, not only this menu, takes the icon out of the tray.
+            Application.Current.Exit += (s, e) => _notifyIcon.Dispose();
             _notifyIcon.MouseClick += (s, e) =>
             {
                 if (e.Button == System.Windows.Forms.MouseButtons.Left)

@@ -54,7 +54,7 @@ namespace LormeLix.View
 
                 if (error == null)
                 {
-                    Process.Start(Config.DownloadFile);
+                    Process.Start(new ProcessStartInfo(Config.DownloadFile) { UseShellExecute = true });
                     Application.Current.Shutdown();
                 }
                 else
