@@ -42,6 +42,10 @@ namespace LormeLix.Tests
             Assert.Equal("video/mp4", media.Content.Headers.ContentType.MediaType);
             Assert.Equal(_video, await media.Content.ReadAsByteArrayAsync());
 
+            // MediaShareService puts the file name in the URL as it is: a '+' stays a '+'.
+            File.WriteAllText(Path.Combine(_folder, "a+b.jpg"), "ab");
+            Assert.Equal("ab", await _http.GetStringAsync(_baseUrl + "/media/a+b.jpg"));
+
             var preview = await _http.GetAsync(_baseUrl + "/preview/" + Guid.NewGuid());
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, await preview.Content.ReadAsByteArrayAsync());
 

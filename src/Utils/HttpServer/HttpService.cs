@@ -91,7 +91,7 @@ namespace LormeLix.Utils.HttpServer
                         await WriteHead(stream, "400 Bad Request", "text/plain", 0, null);
                         return;
                     }
-                    string path = WebUtility.UrlDecode(request[1].Split('?')[0]);
+                    string path = Uri.UnescapeDataString(request[1].Split('?')[0]);
                     using (Stream content = Open(path, out string contentType))
                     {
                         if (content == null)
