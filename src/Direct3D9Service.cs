@@ -35,6 +35,7 @@ namespace LormeLix
         private Surface _renderTarget;
         private Surface _offscreen;
         private bool _argb = true;
+        // The offscreen surface's size: InitDevice's size until a frame of another size arrives.
         private int _width;
         private int _height;
 
@@ -108,8 +109,18 @@ namespace LormeLix
             Surface target;
             lock (_sync)
             {
-                if (Status != format || w != _width || h != _height)
+                if (Status != format)
                     return;
+                if (w != _width || h != _height)
+                {
+                    // A frame of another size gets an offscreen surface of its size; StretchRectangle
+                    // scales it into the render target, which keeps the size InitDevice was given.
+                    _width = w;
+                    _height = h;
+                    CreateOffscreen(_argb);
+                    if (Status != format)
+                        return;
+                }
                 try
                 {
                     copy(_offscreen.LockRectangle(LockFlags.None));
