@@ -1,7 +1,8 @@
 // A plain stand-in for the display the LormeLix client connects to. It advertises itself over
 // mDNS, speaks the client's line protocol on the host port (approving every request; it has no
 // screen, so nothing is shown and screenshots come back without a url) and answers the client's
-// network test over TCP, UDP and mDNS. Every line it receives is printed to the console.
+// network test over TCP, UDP and mDNS. At start it prints the pairing code of each of its IPv4
+// addresses, as a display shows it on screen. Every line it receives is printed to the console.
 using System;
 using System.IO;
 using System.Linq;
@@ -40,19 +41,49 @@ namespace Display
 
         public static async Task Main()
         {
+            foreach (IPAddress address in IPv4Addresses())
+            {
+                Console.WriteLine($"Pairing code of {address}: {PairingCode(address)}");
+            }
             StartMdns();
             await Task.WhenAll(ServeHost(), ServeNetworkTest(), ServeUdpTest());
         }
 
+        private static IPAddress[] IPv4Addresses()
+        {
+            return MulticastService.GetIPAddresses().Where(a => a.AddressFamily == AddressFamily.InterNetwork).ToArray();
+        }
+
         /// <summary>
-        /// Advertises the host port under the client's service name and answers A queries for the
-        /// network test's name with this machine's IPv4 addresses.
+        /// The seven letters that the client's Util.ShortCodeToLong turns back into the address:
+        /// its 32-bit value in base 26, A = 0, most significant letter first.
+        /// </summary>
+        private static string PairingCode(IPAddress address)
+        {
+            long value = 0;
+            foreach (byte b in address.GetAddressBytes())
+            {
+                value = value * 256 + b;
+            }
+            char[] code = new char[7];
+            for (int i = code.Length - 1; i >= 0; i--)
+            {
+                code[i] = (char)('A' + value % 26);
+                value /= 26;
+            }
+            return new string(code);
+        }
+
+        /// <summary>
+        /// Advertises the host port under the client's service name at the IPv4 addresses only (the
+        /// client reads the first advertised address as IPv4) and answers A queries for the network
+        /// test's name with them.
         /// </summary>
         private static void StartMdns()
         {
             MulticastService mdns = new MulticastService();
             ServiceDiscovery discovery = new ServiceDiscovery(mdns);
-            discovery.Advertise(new ServiceProfile(DisplayName, lormelixService, hostPort));
+            discovery.Advertise(new ServiceProfile(DisplayName, lormelixService, hostPort, IPv4Addresses()));
             mdns.QueryReceived += (sender, e) =>
             {
                 if (!e.Message.Questions.Any(q => q.Name == miracastTestService))
@@ -60,7 +91,7 @@ namespace Display
                     return;
                 }
                 Message answer = e.Message.CreateResponse();
-                foreach (IPAddress address in MulticastService.GetIPAddresses().Where(a => a.AddressFamily == AddressFamily.InterNetwork))
+                foreach (IPAddress address in IPv4Addresses())
                 {
                     answer.Answers.Add(new ARecord { Name = miracastTestService, Address = address });
                 }
@@ -125,7 +156,10 @@ namespace Display
                                 break;
                             case "hostController" when json["cmd"]?.ToString() == "transfer" && json["action"]?.ToString() == "request":
                                 string name = json["name"]?.ToString() ?? clientName;
-                                var device = new { name, ip = peer, status = 0, annotation = true, touch = true, visible = true };
+                                // Status 2, neither Accept (0) nor Consider (1): MainWindow keeps the
+                                // Visible toggle of a device in those two states, so only another
+                                // status lets the moderator's Visible toggle be tried.
+                                var device = new { name, ip = peer, status = 2, annotation = true, touch = true, visible = true };
                                 Send(stream, new { type = "hostController", cmd = "transfer", action = "approve", mode = "fullscreen", mirrorConfirm = false, connectionWindow = false, total = 1, data = new { list = new[] { device } } });
                                 break;
                             case "playMedia" when (json["data"]?["list"] is JsonArray list):
