@@ -357,12 +357,12 @@ namespace LormeLix
             switch (this._mode)
             {
                 case ServiceMode.Mirror:
-                    if (_hostAudioEnable && _audioCapture.CaptureState == CaptureState.Stopped)
+                    if (_hostAudioEnable && _audioCapture?.CaptureState == CaptureState.Stopped)
                     {
                         Log.srvlog.Debug("audioCapture StartRecord");
                         _audioCapture?.StartRecording();
                     }
-                    else if (!_hostAudioEnable && _audioCapture.CaptureState == CaptureState.Capturing)
+                    else if (!_hostAudioEnable && _audioCapture?.CaptureState == CaptureState.Capturing)
                     {
                         Log.srvlog.Debug("audioCapture StopRecord");
                         _audioCapture?.StopRecording();
@@ -370,8 +370,8 @@ namespace LormeLix
                     _webRTCService?.GetSession().WebRtc.SetAudioTrackEnabled(_hostAudioEnable);
                     break;
                 case ServiceMode.Camera:
-                    Log.srvlog.Debug(String.Format("Client Camera Audio Enable: {0}", _webcamWindow.MicEnable));
-                    bool enable = _hostAudioEnable && _webcamWindow.MicEnable;
+                    Log.srvlog.Debug(String.Format("Client Camera Audio Enable: {0}", _webcamWindow?.MicEnable));
+                    bool enable = _hostAudioEnable && _webcamWindow?.MicEnable == true;
                     if (enable) {
                         Log.srvlog.Debug("micWave StartRecord");
                         _micWave?.StartRecording();
@@ -1248,10 +1248,10 @@ namespace LormeLix
                     switch (msgJson["action"].ToString())
                     {
                         case "enable":
-                            _hostAudioEnable = false;
+                            _hostAudioEnable = true;
                             break;
                         case "disable":
-                            _hostAudioEnable = true;
+                            _hostAudioEnable = false;
                             break;
                     }
                     SetAudioEnable();
@@ -1397,7 +1397,7 @@ namespace LormeLix
                                 fixed (byte* ptr = a.Buffer)
                                 {
                                     int offset = 0;
-                                    while (offset < a.Buffer.Length)
+                                    while (offset + Config.FrameSamples * Config.SampleSize <= a.BytesRecorded)
                                     {
                                         _webRTCService.GetSession().WebRtc.PushAudio((void*)(ptr + offset), Config.BitsPerSample, Config.SampleRate, (ulong)Config.Channels, (ulong)Config.FrameSamples);
                                         offset += Config.FrameSamples * Config.SampleSize;
@@ -1547,7 +1547,7 @@ namespace LormeLix
                     case ServiceMode.Camera:
                         if (_d3d9Service.Status == Direct3D9Service.Direct3DStatus.Available_ARGB)
                         {
-                            if (w != _captureWidth && h != _captureHeight)
+                            if (w != _captureWidth || h != _captureHeight)
                             {
                                 if (!_d3d9ReInit)
                                 {
@@ -1620,9 +1620,10 @@ namespace LormeLix
 
         private unsafe void UpdateRenderView(byte* argb, uint w, uint h)
         {
+            // Copied here, since the caller deletes the frame's buffer when this returns.
+            var bitmapSource = Util.FromNativePointer((IntPtr)argb, (int)w, (int)h, 4);
             _renderWindow.Dispatcher.BeginInvoke((Action)(() =>
             {
-                var bitmapSource = Util.FromNativePointer((IntPtr)argb, (int)w, (int)h, 4);
                 if (Config.debugMode)
                 {
                     using (var stream = new FileStream(Environment.CurrentDirectory + @"\test.png", FileMode.Create))
@@ -1680,7 +1681,11 @@ namespace LormeLix
                     _webRTCService?.GetSession().WebRtc.SetVideoCapturer(captureWidth, captureHeight, Config.captureFps, Config.CastBitrateMode0);
                     break;
                 case 1:
-                    _webRTCService?.GetSession().WebRtc.SetVideoCapturer(Config.CastResolutionMode1 * captureWidth / captureHeight, Config.CastResolutionMode1, Config.captureFps, Config.CastBitrateMode1);
+                    // No capture size is known in display mode or when the capture did not answer in time.
+                    if (captureHeight > 0)
+                    {
+                        _webRTCService?.GetSession().WebRtc.SetVideoCapturer(Config.CastResolutionMode1 * captureWidth / captureHeight, Config.CastResolutionMode1, Config.captureFps, Config.CastBitrateMode1);
+                    }
                     break;
                 case 2:
                     _captureSkip = true;
@@ -1730,6 +1735,7 @@ namespace LormeLix
         private unsafe void CaptureFrame()
         {
             IntPtr ptr = IntPtr.Zero;
+            GCHandle handle = new GCHandle();
             int width = 0;
             int height = 0;
             int stride = 0;
@@ -1750,7 +1756,8 @@ namespace LormeLix
                         case Config.CaptureMode.GDI:
                             _captureWidth = Util.ScreenResolutionWidth;
                             _captureHeight = Util.ScreenResolutionHeight;
-                            ptr = GCHandle.Alloc(CopyScreen(), GCHandleType.Pinned).AddrOfPinnedObject();
+                            handle = GCHandle.Alloc(CopyScreen(), GCHandleType.Pinned);
+                            ptr = handle.AddrOfPinnedObject();
                             break;
                         case Config.CaptureMode.Direct3D:
                             _d3dCapture.Reset();
@@ -1777,6 +1784,13 @@ namespace LormeLix
             catch (Exception e)
             {
                 Log.srvlog.Error("Excption: " + e.Message);
+            }
+            finally
+            {
+                if (handle.IsAllocated)
+                {
+                    handle.Free();
+                }
             }
         }
 

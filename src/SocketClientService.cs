@@ -72,6 +72,7 @@ namespace LormeLix
                 // does not report the close as an error.
                 Closing = true;
                 clientSocket.Shutdown(SocketShutdown.Both);
+                clientSocket.Close();
             }
             catch (Exception e)
             {
@@ -91,6 +92,7 @@ namespace LormeLix
                 if (Closing)
                 {
                     clientSocket.Shutdown(SocketShutdown.Both);
+                    clientSocket.Close();
                     return;
                 }
                 OnConnect(this, "Server Host Connected.");
@@ -144,8 +146,15 @@ namespace LormeLix
             {
                 clientSocket.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, (IAsyncResult asyncResult) =>
                 {
-                    clientSocket.EndSend(asyncResult);
-                    OnSend(this, msg);
+                    try
+                    {
+                        clientSocket.EndSend(asyncResult);
+                        OnSend(this, msg);
+                    }
+                    catch (Exception e)
+                    {
+                        OnError(this, "[Send]" + e.Message);
+                    }
                 }, null);
             }
             catch (Exception e)

@@ -41,6 +41,15 @@ namespace LormeLix.Tests
             return _writer.WriteLineAsync(line);
         }
 
+        /// <summary>
+        /// Drops the connection with a reset instead of an orderly close.
+        /// </summary>
+        public void Reset()
+        {
+            _client.LingerState = new LingerOption(true, 0);
+            _client.Close();
+        }
+
         public void Dispose()
         {
             _client?.Dispose();

@@ -89,6 +89,23 @@ namespace LormeLix.Tests
         }
 
         [Fact]
+        public async Task SendCutOffByAResetRaisesError()
+        {
+            using var peer = new LoopbackPeer();
+            var client = CreateClient("127.0.0.1", peer.Port);
+            client.Start();
+            await peer.AcceptAsync();
+            Assert.Equal(Config.socketHi, await peer.ReadLineAsync());
+
+            // The peer reads no further, so a message this long is still being sent when it resets.
+            client.Send(new string('x', 16 * 1024 * 1024), SocketClientService.InfoType.Command);
+            await Task.Delay(500);
+            peer.Reset();
+
+            Assert.NotNull(NextEvent(e => e.StartsWith("error:[Send]")));
+        }
+
+        [Fact]
         public async Task EmptyMessageIsNotSent()
         {
             using var peer = new LoopbackPeer();
