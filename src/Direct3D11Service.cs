@@ -67,6 +67,11 @@ namespace LormeLix
         private OutputDuplication duplicatedOutput;
         private SharpDX.Direct3D11.Texture2D screenTexture;
         private SharpDX.Direct3D11.Texture2D gdiTexture;
+        /// <summary>
+        /// The last captured frame, copied out of the staging texture so that it stays readable
+        /// after the texture is unmapped. Pinned, so its address can be handed out.
+        /// </summary>
+        private byte[] frame = new byte[0];
         private int width = 0;
         private int height = 0;
 
@@ -193,14 +198,21 @@ namespace LormeLix
                     }
                     string filePath = currentDirectory + "\\" + DateTime.Now.ToString("yyyyMMdHHmmssfff") + ".bmp";
                     bmpScreenshot.Save(filePath);
+                    bmpScreenshot.Dispose();
                 }
+
+                if (frame.Length != dataBox.RowPitch * height)
+                {
+                    frame = GC.AllocateArray<byte>(dataBox.RowPitch * height, pinned: true);
+                }
+                Marshal.Copy(dataBox.DataPointer, frame, 0, frame.Length);
 
                 device.ImmediateContext.UnmapSubresource(screenTexture, 0);
                 screenResource.Dispose();
                 // The frame must be released before the next AcquireNextFrame.
                 duplicatedOutput.ReleaseFrame();
 
-                return (dataBox.DataPointer, dataBox.RowPitch);
+                return (Marshal.UnsafeAddrOfPinnedArrayElement(frame, 0), dataBox.RowPitch);
             }
             catch (SharpDX.SharpDXException ex)
             {

@@ -70,7 +70,7 @@ namespace LormeLix
                     _fileList.Add(file);
                     // The URL uses only the part after the last backslash. Files are served from
                     // the folder root under /media/.
-                    UrlList.Add(string.Format("http://{0}:{1}", Util.GetLocalIPAddress(), Config.HttpServerPort) + "/media/" + file.Split('\\').Last());
+                    UrlList.Add(string.Format("http://{0}:{1}", Util.GetLocalIPAddress(), Config.HttpServerPort) + "/media/" + Uri.EscapeDataString(file.Split('\\').Last()));
                 }
             }
 

@@ -301,6 +301,7 @@ namespace LormeLix
             // Closing the viewer unchecks Receive and stops whichever transport Config.TcpEnabled
             // selects.
             window.ButtonReceive.IsChecked = false;
+            buffer?.Stop();
             if (Config.TcpEnabled)
             {
                 (window.DataContext as ServiceManager).StopTcpMediaManager();

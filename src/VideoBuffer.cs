@@ -34,12 +34,24 @@ namespace LormeLix
 
         public void AddFrame(ImageSource frame)
         {
-            // The oldest frame is dropped once the queue holds more than 20, so it holds at most
-            // 21.
-            if (videoBuffer.Count > defaultBufferSize * 2)
-                videoBuffer.Dequeue();
-            videoBuffer.Enqueue(frame);
-            AdjustFrameRate();
+            // Frames come in on the dispatcher while the timer takes them out on a pool thread.
+            lock (videoBuffer)
+            {
+                // The oldest frame is dropped once the queue holds more than 20, so it holds at
+                // most 21.
+                if (videoBuffer.Count > defaultBufferSize * 2)
+                    videoBuffer.Dequeue();
+                videoBuffer.Enqueue(frame);
+                AdjustFrameRate();
+            }
+        }
+
+        /// <summary>
+        /// Ends the playback for good; the timer no longer restarts itself.
+        /// </summary>
+        public void Stop()
+        {
+            timer.Dispose();
         }
 
         private void AdjustFrameRate()
@@ -61,9 +73,14 @@ namespace LormeLix
 
         private void OnTimerEvent(object source, ElapsedEventArgs args)
         {
-            if (videoBuffer.Count > 0)
+            ImageSource frame = null;
+            lock (videoBuffer)
             {
-                var frame = videoBuffer.Dequeue();
+                if (videoBuffer.Count > 0)
+                    frame = videoBuffer.Dequeue();
+            }
+            if (frame != null)
+            {
                 parent.Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     parent.RemoteImage.Source = frame;

@@ -48,73 +48,6 @@ namespace LormeLix
                     // has been disposed.
                     ManagedConductor.InitializeSSL();
 
-                    var task = Task.Factory.StartNew(() =>
-                    {
-                        if (Config.enableSTUNServer)
-                        {
-                          _session.WebRtc.AddServerConfig("stun:stun.l.google.com:19302", string.Empty, string.Empty);
-                          _session.WebRtc.AddServerConfig("stun:stun.anyfirewall.com:3478", string.Empty, string.Empty);
-                          _session.WebRtc.AddServerConfig("stun:stun.stunprotocol.org:3478", string.Empty, string.Empty);
-                         }
-                         // The callback for RtcMode is invoked without a null check, so it must be
-                         // set before Start. It runs on the worker thread, before the peer
-                         // connection is initialized.
-                         switch (RtcMode)
-                        {
-                            case ServiceMode.Camera:
-                                bool ret = _session.WebRtc.OpenVideoCaptureDevice(VideoDevice);
-                                Log.srvlog.Info($"[webRTC]OpenVideoCaptureDevice: {ret}, {VideoDevice}");
-                                OnStartCamera(this, null);
-                                break;
-                            case ServiceMode.Mirror:
-                                OnStartClientMirror(this, null);
-                                break;
-                            case ServiceMode.Display:
-                                OnStartReceiveHost(this, null);
-                                break;
-                        }
-                        _session.WebRtc.SetAudio(Config.enableAudio);
-                        _session.WebRtc.SetYUVDecode(Config.yuvDecode);
-                        var connected = _session.WebRtc.InitializePeerConnection();
-                        // Released after the attempt, whether it succeeded or not, so the caller
-                        // never waits for the message loop.
-                        goEvent.Set();
-                        if (connected)
-                        {
-                            _session.IsConnect = true;
-                            Log.srvlog.Info("[webRTC]InitializePeerConnection suceessfully, entering message loop..........");
-                            // Ends on cancellation or when ProcessRTCMessages returns false. The
-                            // disposal that follows raises OnDisposed, which Stop waits on.
-                            do
-                            {
-                              if (_session.Cancel.Token.IsCancellationRequested)
-                              {
-                                break;
-                              }
-                            }
-                            while (_session.WebRtc.ProcessRTCMessages(Config.webRTCdelay));
-                            _session.WebRtc.Dispose();
-                            _session.IsConnect = false;
-                        }
-                        else
-                        {
-                            Log.srvlog.Error($"[webRTC]InitializePeerConnection failed: {connected}");
-                        }
-                    }, _session.Cancel.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-
-                    if (goEvent.WaitOne())
-                    {
-                        if (sdpHost != "")
-                        {
-                            Log.srvlog.Info("[webRTC]Continue OnOfferRequest");
-                            _session.WebRtc.OnOfferRequest(sdpHost);
-                        }
-                        else
-                        {
-                            Log.srvlog.Info("[webRTC]Continue CreateOffer");
-                            _session.WebRtc.CreateOffer();
-                        }
-                    }
                     _session.WebRtc.OnIceCandidate += (sdp_mid, sdp_mline_index, candidate) =>
                     {
                         Log.srvlog.Info("[webRTC]OnIceCandidate:");
@@ -150,13 +83,16 @@ namespace LormeLix
                     _session.WebRtc.OnFailure += (error) =>
                     {
                         Log.srvlog.Error($"[webRTC]OnFailure: {error}");
-                        // Clearing IsConnect makes Stop skip the cancel and the wait for disposal.
+                        // The message loop ends here, and disposes the peer connection, since
+                        // clearing IsConnect makes Stop skip the cancel and the wait for disposal.
                         _session.IsConnect = false;
+                        _session.Cancel.Cancel();
                     };
                     _session.WebRtc.OnError += () =>
                     {
                         Log.srvlog.Error("[webRTC]OnError");
                         _session.IsConnect = false;
+                        _session.Cancel.Cancel();
                     };
                     _session.WebRtc.OnDataMessage += (dmsg) => 
                     {
@@ -200,6 +136,76 @@ namespace LormeLix
                       ManagedConductor.CleanupSSL();
                       _webrtcDisposed.Set();
                     };
+
+                    bool connected = false;
+                    var task = Task.Factory.StartNew(() =>
+                    {
+                        if (Config.enableSTUNServer)
+                        {
+                          _session.WebRtc.AddServerConfig("stun:stun.l.google.com:19302", string.Empty, string.Empty);
+                          _session.WebRtc.AddServerConfig("stun:stun.anyfirewall.com:3478", string.Empty, string.Empty);
+                          _session.WebRtc.AddServerConfig("stun:stun.stunprotocol.org:3478", string.Empty, string.Empty);
+                         }
+                         // The callback for RtcMode is invoked without a null check, so it must be
+                         // set before Start. It runs on the worker thread, before the peer
+                         // connection is initialized.
+                         switch (RtcMode)
+                        {
+                            case ServiceMode.Camera:
+                                bool ret = _session.WebRtc.OpenVideoCaptureDevice(VideoDevice);
+                                Log.srvlog.Info($"[webRTC]OpenVideoCaptureDevice: {ret}, {VideoDevice}");
+                                OnStartCamera(this, null);
+                                break;
+                            case ServiceMode.Mirror:
+                                OnStartClientMirror(this, null);
+                                break;
+                            case ServiceMode.Display:
+                                OnStartReceiveHost(this, null);
+                                break;
+                        }
+                        _session.WebRtc.SetAudio(Config.enableAudio);
+                        _session.WebRtc.SetYUVDecode(Config.yuvDecode);
+                        connected = _session.WebRtc.InitializePeerConnection();
+                        // Released after the attempt, whether it succeeded or not, so the caller
+                        // never waits for the message loop.
+                        goEvent.Set();
+                        if (connected)
+                        {
+                            _session.IsConnect = true;
+                            Log.srvlog.Info("[webRTC]InitializePeerConnection suceessfully, entering message loop..........");
+                            // Ends on cancellation or when ProcessRTCMessages returns false. The
+                            // disposal that follows raises OnDisposed, which Stop waits on.
+                            do
+                            {
+                              if (_session.Cancel.Token.IsCancellationRequested)
+                              {
+                                break;
+                              }
+                            }
+                            while (_session.WebRtc.ProcessRTCMessages(Config.webRTCdelay));
+                            _session.WebRtc.Dispose();
+                            _session.IsConnect = false;
+                        }
+                        else
+                        {
+                            Log.srvlog.Error($"[webRTC]InitializePeerConnection failed: {connected}");
+                            _session.WebRtc.Dispose();
+                        }
+                    }, _session.Cancel.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+
+                    if (goEvent.WaitOne() && connected)
+                    {
+                        if (sdpHost != "")
+                        {
+                            Log.srvlog.Info("[webRTC]Continue OnOfferRequest");
+                            _session.WebRtc.OnOfferRequest(sdpHost);
+                        }
+                        else
+                        {
+                            Log.srvlog.Info("[webRTC]Continue CreateOffer");
+                            _session.WebRtc.CreateOffer();
+                        }
+                    }
                 }
                 finally
                 {
