@@ -32,6 +32,7 @@ namespace LormeLix
         public const ushort miracastClientTcpPort = 52003;
         public const string miracastTestService = "lormelix-test.local";
         public const int miracastPressTimeout = 2000;
+        public const int miracastUdpTimeout = 3000;
 
         //media share
         public const ushort HttpServerPort = 52001;

@@ -154,9 +154,9 @@ namespace LormeLix
 
         private void TextBoxShortCode_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Input that does not start with a letter is rejected. The box therefore only ever
-            // holds letters.
-            e.Handled = !System.Text.RegularExpressions.Regex.IsMatch(e.Text, "^[a-zA-Z]");
+            // Input that is not all letters is rejected. The box therefore only ever holds
+            // letters.
+            e.Handled = !System.Text.RegularExpressions.Regex.IsMatch(e.Text, "^[a-zA-Z]+$");
         }
 
         private void TextBoxParingCode_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)

@@ -196,6 +196,8 @@ namespace LormeLix
         private void SendMouseUp(MouseEventArgs e)
         {
             _isMouseDownInImage = false;
+            // Restarted, so the two seconds count from this release.
+            _timer.Stop();
             _timer.Start(); // Clear annotated strokes later
 
             if (IsAnnotationEnabled && IsAnnotationChecked)

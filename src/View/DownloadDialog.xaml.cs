@@ -3,6 +3,7 @@ using System.Windows;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Web;
 
 using LormeLix.Properties;
@@ -17,6 +18,40 @@ namespace LormeLix.View
     /// </summary>
     public partial class DownloadDialog : Window
     {
+        [DllImport("wintrust.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+        private const int WTD_UI_NONE = 2;
+        private const int WTD_CHOICE_FILE = 1;
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
         private DateTime _timestamp = DateTime.Now;
         public DownloadDialog()
         {
@@ -51,6 +86,10 @@ namespace LormeLix.View
 
                 string error = await webClient.DownloadFileTaskAsync(url, Config.DownloadFile)
                 .ContinueWith(task => { return (task.IsCanceled) ? "DownloadIsCanceled" : task.Exception?.ToString(); });
+                if (error == null && !IsSignatureTrusted(Config.DownloadFile))
+                {
+                    error = "The installer has no trusted signature.";
+                }
 
                 if (error == null)
                 {
@@ -62,6 +101,33 @@ namespace LormeLix.View
                     Log.srvlog.Debug("OTA Download Fail: " + error);
                     Application.Current.Shutdown();
                 }
+            }
+        }
+
+        /// <summary>
+        /// True only when the file carries an Authenticode signature that matches its content and
+        /// chains to a root that Windows trusts.
+        /// </summary>
+        private static bool IsSignatureTrusted(string path)
+        {
+            var fileInfo = new WinTrustFileInfo { cbStruct = Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = path };
+            IntPtr pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            try
+            {
+                var data = new WinTrustData
+                {
+                    cbStruct = Marshal.SizeOf<WinTrustData>(),
+                    dwUIChoice = WTD_UI_NONE,
+                    dwUnionChoice = WTD_CHOICE_FILE,
+                    pFile = pFile,
+                };
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure<WinTrustFileInfo>(pFile);
+                Marshal.FreeHGlobal(pFile);
             }
         }
     }

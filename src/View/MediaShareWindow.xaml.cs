@@ -126,13 +126,11 @@ namespace LormeLix.View
 
                 bitmap.Render(drawingVisual);
 
-                // The player is only closed on this path; when HasVideo is false it is left open.
-                player.Close();
-
                 Service.Start(bitmap);
 
                 Service.SendMediaShareJson(0);
             }
+            player.Close();
         }
 
         /// <summary>

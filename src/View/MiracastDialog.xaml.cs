@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using WebRtc.NET.Utils;
@@ -109,7 +110,7 @@ namespace LormeLix.View
                             // short; unused buffer bytes stay zero and end up in the last split
                             // piece.
                             Byte[] bytes = new Byte[tcpClient.ReceiveBufferSize];
-                            stream.Read(bytes, 0, bytes.Length);
+                            await stream.ReadAsync(bytes, 0, bytes.Length);
                             string[] args = Encoding.UTF8.GetString(bytes).Split('\n');
                             string message = args.First();
                             Log.srvlog.Debug("TCP Test Socket Receive: " + message);
@@ -123,6 +124,7 @@ namespace LormeLix.View
 
                             UdpTest(port);
                         }
+                        tcpClient.Close();
                     }
                 }
             }
@@ -218,8 +220,8 @@ namespace LormeLix.View
                     Byte[] sendBytes = Encoding.UTF8.GetBytes("123");
                     client.Send(sendBytes, sendBytes.Length);
 
-                    // Waits with no timeout; if the host never replies, the UDP step stays "-".
-                    UdpReceiveResult result = await client.ReceiveAsync();
+                    // If the host does not reply in time, the UDP step is marked "X".
+                    UdpReceiveResult result = await client.ReceiveAsync(new CancellationTokenSource(Config.miracastUdpTimeout).Token);
 
                     if (Encoding.UTF8.GetString(result.Buffer) == "456")
                     {
