@@ -89,6 +89,23 @@ namespace LormeLix.Tests
         }
 
         [Fact]
+        public async Task OrderlyCloseStopsReadingWithoutInventedLines()
+        {
+            using var peer = new LoopbackPeer();
+            var client = CreateClient("127.0.0.1", peer.Port);
+            client.Start();
+            await peer.AcceptAsync();
+            Assert.Equal(Config.socketHi, await peer.ReadLineAsync());
+            await peer.WriteLineAsync("{}");
+            Assert.Equal("receive:{}", NextEvent(e => e.StartsWith("receive:")));
+
+            peer.Dispose();
+
+            // No line follows the close; the missing ack then ends the link.
+            Assert.Equal("error:[Heartbeat]", NextEvent(e => e.StartsWith("error") || e.StartsWith("receive:"), Config.heartbeatMs * 3));
+        }
+
+        [Fact]
         public async Task SendCutOffByAResetRaisesError()
         {
             using var peer = new LoopbackPeer();
