@@ -18,8 +18,8 @@ namespace LormeLix
         private void Application_Startup(object sender, StartupEventArgs e)
         {   //For Ensure only one InstaShare process will be created.
             // A second instance finds the name already taken and shuts down at once.
-            _mutex = new Mutex(true, "InstaShare2App", out bool aIsNewInstance);
-            if (!aIsNewInstance)
+            _mutex = new Mutex(true, "InstaShare2App", out bool isNewInstance);
+            if (!isNewInstance)
             {
                 Log.srvlog.Info("Already exist app, shut down current app.");
                 Application.Current.Shutdown();

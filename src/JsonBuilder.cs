@@ -20,7 +20,7 @@ namespace LormeLix
         public const string LabelY = "y";
         public const string LabelAction = "action";
         public const string LabelKeyCode = "keyCode";
-        public const string LabelProtocalVersion = "protocolVersion";
+        public const string LabelProtocolVersion = "protocolVersion";
         public const string LabelBuildMode = "buildMode";
         public const string LabelOS = "OS";
         public const string LabelName = "name";
@@ -140,7 +140,7 @@ namespace LormeLix
         /// Sent as protocolVersion in clientInfo so the display can tell which message layout this
         /// client speaks.
         /// </summary>
-        public const int ProtocalVersion = 1;
+        public const int ProtocolVersion = 1;
         public const string ClientInfoOS = "windows";
         public const string DirectionUp = "up";
         public const string DirectionDown = "down";
@@ -205,7 +205,7 @@ namespace LormeLix
         /// <summary>
         /// The color goes under the strokeColor key, not under a Label* key.
         /// </summary>
-        public string GetAnnotationColortJson(int color)
+        public string GetAnnotationColorJson(int color)
         {
             _jsonData[JsonConfig.LabelType] = JsonConfig.TypeAnnotationConfigure;
             _jsonData[JsonConfig.AnnotationStrokeColor] = color;
@@ -246,7 +246,7 @@ namespace LormeLix
         public string GetClientInfoJson()
         {
             _jsonData[JsonConfig.LabelType] = JsonConfig.TypeClientInfo;
-            _jsonData[JsonConfig.LabelProtocalVersion] = JsonConfig.ProtocalVersion;
+            _jsonData[JsonConfig.LabelProtocolVersion] = JsonConfig.ProtocolVersion;
             // buildMode carries the OS version string, not a build configuration.
             _jsonData[JsonConfig.LabelBuildMode] = Environment.OSVersion.ToString();
             _jsonData[JsonConfig.LabelOS] = JsonConfig.ClientInfoOS;

@@ -47,7 +47,7 @@ namespace LormeLix
                 ComboBoxDevices.SelectedValue = HostListGrid.SelectedValue;
 
                 GridSearch.Visibility = Visibility.Collapsed;
-                GridParingCode.Visibility = Visibility.Collapsed;
+                GridPairingCode.Visibility = Visibility.Collapsed;
                 GridService.Visibility = Visibility.Visible;
                 SetCameraEnable();
             }
@@ -122,13 +122,13 @@ namespace LormeLix
             _manager.RefreshBonjour();
         }
 
-        private void ButtonParingCode_Click(object sender, RoutedEventArgs e)
+        private void ButtonPairingCode_Click(object sender, RoutedEventArgs e)
         {
             GridSearch.Visibility = Visibility.Collapsed;
-            GridParingCode.Visibility = Visibility.Visible;
+            GridPairingCode.Visibility = Visibility.Visible;
         }
 
-        private void ButtonParingCode_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void ButtonPairingCode_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Stop any timer left from an earlier press so repeated presses don't stack up several
             // pending ticks.
@@ -159,14 +159,14 @@ namespace LormeLix
             e.Handled = !System.Text.RegularExpressions.Regex.IsMatch(e.Text, "^[a-zA-Z]+$");
         }
 
-        private void TextBoxParingCode_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void TextBoxPairingCode_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             // Connect is enabled only when the code has exactly MaxLength characters. Shorter
             // partial codes can't be sent.
-            ButtonParingCodeConnect.IsEnabled = TextBoxParingCode.Text.Length == TextBoxParingCode.MaxLength;
+            ButtonPairingCodeConnect.IsEnabled = TextBoxPairingCode.Text.Length == TextBoxPairingCode.MaxLength;
         }
 
-        private void ButtonParingCodeConnect_Click(object sender, RoutedEventArgs e)
+        private void ButtonPairingCodeConnect_Click(object sender, RoutedEventArgs e)
         {
             // Discovery is stopped and the screen resolution is measured before connecting, the
             // same as when connecting from the device list.
@@ -176,15 +176,15 @@ namespace LormeLix
             // The code is turned into a number and then parsed. A plain decimal string is read by
             // IPAddress.Parse as a single IPv4 value, so the code stands for the host's address.
             // The port comes from config, not from the code.
-            long ipLong = Util.ShortCodeToLong(TextBoxParingCode.Text);
+            long ipLong = Util.ShortCodeToLong(TextBoxPairingCode.Text);
             IPAddress origIp = IPAddress.Parse(ipLong.ToString());
 
             _manager.StartConnect(origIp.ToString(), Config.hostPort);
         }
 
-        private void ButtonParingCodeCancel_Click(object sender, RoutedEventArgs e)
+        private void ButtonPairingCodeCancel_Click(object sender, RoutedEventArgs e)
         {
-            GridParingCode.Visibility = Visibility.Collapsed;
+            GridPairingCode.Visibility = Visibility.Collapsed;
             GridSearch.Visibility = Visibility.Visible;
         }
 
@@ -377,7 +377,7 @@ namespace LormeLix
             if (dialog.DialogResult == true)
             {
                 JsonFactory jsonFactory = new JsonFactory();
-                _manager.SendCommend(jsonFactory.GetClearAllAnnotationJson());
+                _manager.SendCommand(jsonFactory.GetClearAllAnnotationJson());
             }
         }
 

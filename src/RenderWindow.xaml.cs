@@ -265,7 +265,7 @@ namespace LormeLix
                 InkCanvasRender.DefaultDrawingAttributes.Color = Config.CanvasGreen;
             }
 
-            string annotationColorJson = (new JsonFactory()).GetAnnotationColortJson(color);
+            string annotationColorJson = (new JsonFactory()).GetAnnotationColorJson(color);
             socketClient?.Send(annotationColorJson, SocketClientService.InfoType.Command);
         }
         private void ButtonColor_Click(object sender, RoutedEventArgs e)

@@ -87,7 +87,7 @@ namespace LormeLix
         private int _hostHeight = -1;
 
         private bool _isCapturing = false;
-        private bool _cameraFlag = false;
+        private bool _cameraSnapshotRequested = false;
         private bool _d3d9ReInit = false;
         private bool _captureSkip = false;
 
@@ -198,7 +198,7 @@ namespace LormeLix
             return;
         }
 
-        public void SendCommend(string json)
+        public void SendCommand(string json)
         {
             _client.Send(json, InfoType.Command);
         }
@@ -685,7 +685,7 @@ namespace LormeLix
             IsController = false;
             StopService();
             MainWindow window = Application.Current.MainWindow as MainWindow;
-            if (window.GridSearch.Visibility == Visibility.Collapsed && window.GridParingCode.Visibility == Visibility.Collapsed)
+            if (window.GridSearch.Visibility == Visibility.Collapsed && window.GridPairingCode.Visibility == Visibility.Collapsed)
             {
                 foreach (var child in window.GridMainWindow.Children)
                 {
@@ -832,7 +832,7 @@ namespace LormeLix
                                         };
                                         HostList.Add(item);
                                     }
-                                    if (window.GridParingCode.Visibility == Visibility.Visible)
+                                    if (window.GridPairingCode.Visibility == Visibility.Visible)
                                     {
                                         window.HostListGrid.SelectedItem = HostList.Where(x => x.IPv4 == _client.hostIP).First();
                                     }
@@ -1371,7 +1371,7 @@ namespace LormeLix
                             _webcamWindow = new WebcamWindow(_client);
                             _webcamWindow.ButtonCapture.Click += (o, e) =>
                             {
-                                _cameraFlag = true;
+                                _cameraSnapshotRequested = true;
                             };
                             _webcamWindow.Closed += (o, e) =>
                             {
@@ -1565,7 +1565,7 @@ namespace LormeLix
                             {
                                 _d3d9Service.DrawFrame((int)w, (int)h, (IntPtr)argb, _webcamWindow, _webcamWindow.d3dImage, _renderTokenSource.Token);
                             }
-                            if (_cameraFlag)
+                            if (_cameraSnapshotRequested)
                             {
                                 Bitmap bitmap = new Bitmap((int)w, (int)h, PixelFormat.Format32bppArgb);
                                 Rectangle rect = new Rectangle(0, 0, (int)w, (int)h);
@@ -1592,7 +1592,7 @@ namespace LormeLix
                                         _webcamWindow.StartCapture(imageSource);
                                     }
                                 }));
-                                _cameraFlag = false;
+                                _cameraSnapshotRequested = false;
                             }
                         }
                         break;
@@ -1796,11 +1796,11 @@ namespace LormeLix
 
         private void SetIsFirstOrLastMemberInGroup()
         {
-            DataGrid dataDrid = (Application.Current.MainWindow as MainWindow).DataGridDeviceList;
-            dataDrid.Items.SortDescriptions.Add(new SortDescription("Status", ListSortDirection.Ascending));
-            if (dataDrid.Items.Count > 0)
+            DataGrid dataGrid = (Application.Current.MainWindow as MainWindow).DataGridDeviceList;
+            dataGrid.Items.SortDescriptions.Add(new SortDescription("Status", ListSortDirection.Ascending));
+            if (dataGrid.Items.Count > 0)
             {
-                var infos = dataDrid.Items.Cast<ControlDeviceInfo>().ToArray();
+                var infos = dataGrid.Items.Cast<ControlDeviceInfo>().ToArray();
                 infos.First().IsFirstMemberInGroup = true;
                 infos.Last().IsLastMemberInGroup = true;
                 for (int i = infos.Count() - 1, j = 0; i > 0 && j < infos.Count() - 1; i--, j++)
@@ -1834,7 +1834,7 @@ namespace LormeLix
                     _webcamWindow = new WebcamWindow(_client);
                     _webcamWindow.ButtonCapture.Click += (o, e) =>
                     {
-                        _cameraFlag = true;
+                        _cameraSnapshotRequested = true;
                     };
                     _webcamWindow.Closed += (o, e) =>
                     {
@@ -1929,7 +1929,7 @@ namespace LormeLix
             _client.Send(str, InfoType.Command);
         }
 
-        public void SendControlTranfser(String name, String ip)
+        public void SendControlTransfer(String name, String ip)
         {
             String str = new JsonFactory().GetControlTransferJson(name, ip);
             _client.Send(str, InfoType.Command);
@@ -1954,7 +1954,7 @@ namespace LormeLix
             }
             else
             {
-                SendControlTranfser(info.Name, info.IP);
+                SendControlTransfer(info.Name, info.IP);
             }
         }
 

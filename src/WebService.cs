@@ -30,7 +30,7 @@ namespace LormeLix
             if (HasInternetConnected())
             {
                 string canUpdateCode = "9906";
-                Dictionary<string, string> dic_WebService_Headers = new Dictionary<string, string>()
+                Dictionary<string, string> headers = new Dictionary<string, string>()
                 {
                     { "Action", "CheckAndroidVerInfo"},
                     { "APIVersion", "1.0"},
@@ -41,7 +41,7 @@ namespace LormeLix
                 Log.srvlog.Debug($"OTA request URL: {address}");
                 try
                 {
-                    if (await GetObjectAsync(address, dic_WebService_Headers, ContentType: "application/json") is JObject j)
+                    if (await GetObjectAsync(address, headers, ContentType: "application/json") is JObject j)
                     {
                         var canUpdate = j["ResultCode"].ToString() == canUpdateCode;
                         InstaShare_Info = GetInfo(j, canUpdate);

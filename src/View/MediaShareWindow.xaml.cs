@@ -52,23 +52,23 @@ namespace LormeLix.View
             switch (mode)
             {
                 case ServiceMode.Image:
-                    ImageShareControl _imageShareControl = new ImageShareControl
+                    ImageShareControl imageShareControl = new ImageShareControl
                     {
                         DataContext = Service
                     };
-                    _imageShareControl.ButtonBack.Visibility = Visibility.Collapsed;
+                    imageShareControl.ButtonBack.Visibility = Visibility.Collapsed;
 
-                    BorderMediaShare.Child = _imageShareControl;
+                    BorderMediaShare.Child = imageShareControl;
                     break;
 
                 case ServiceMode.Video:
-                    VideoShareControl _videoShareControl = new VideoShareControl()
+                    VideoShareControl videoShareControl = new VideoShareControl()
                     {
                         DataContext = Service
                     };
 
-                    _videoShareControl.ButtonCapture.Click += ButtonCapture_Click;
-                    BorderMediaShare.Child = _videoShareControl;
+                    videoShareControl.ButtonCapture.Click += ButtonCapture_Click;
+                    BorderMediaShare.Child = videoShareControl;
                     break;
                 default:
                     break;
@@ -88,16 +88,16 @@ namespace LormeLix.View
             Service.Stop();
 
             Service = new MediaShareService(_client, ServiceMode.Image);
-            ImageShareControl _imageShareControl = new ImageShareControl
+            ImageShareControl imageShareControl = new ImageShareControl
             {
                 DataContext = Service
             };
-            _imageShareControl.ButtonBack.Visibility = Visibility.Visible;
-            _imageShareControl.ButtonFolder.Visibility = Visibility.Hidden;
+            imageShareControl.ButtonBack.Visibility = Visibility.Visible;
+            imageShareControl.ButtonFolder.Visibility = Visibility.Hidden;
 
-            _imageShareControl.ButtonBack.Click += ButtonBack_Click;
+            imageShareControl.ButtonBack.Click += ButtonBack_Click;
 
-            BorderMediaShare.Child = _imageShareControl;
+            BorderMediaShare.Child = imageShareControl;
             Title = Properties.Resources.Window_Picture_Title;
 
             // Muted and with scrubbing on, so the seek renders a frame without playing sound.
@@ -144,13 +144,13 @@ namespace LormeLix.View
             Service = new MediaShareService(_client, ServiceMode.Video);
             DataContext = Service;
 
-            VideoShareControl _videoShareControl = new VideoShareControl()
+            VideoShareControl videoShareControl = new VideoShareControl()
             {
                 DataContext = Service
             };
 
-            _videoShareControl.ButtonCapture.Click += ButtonCapture_Click;
-            BorderMediaShare.Child = _videoShareControl;
+            videoShareControl.ButtonCapture.Click += ButtonCapture_Click;
+            BorderMediaShare.Child = videoShareControl;
 
             // Re-binds the title to the new DataContext, since the capture handler replaced it
             // with a fixed picture title.

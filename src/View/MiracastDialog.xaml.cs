@@ -37,7 +37,7 @@ namespace LormeLix.View
         {
             try
             {
-                _ip = GetPhysicalIPAdress();
+                _ip = GetPhysicalIPAddress();
                 TB_Ipv4.Text = "O";
 
                 return true;
@@ -139,7 +139,7 @@ namespace LormeLix.View
         /// Returns the first IPv4 address on a Wi-Fi or Ethernet adapter that has a non-zero
         /// default gateway; adapters without a gateway are skipped.
         /// </summary>
-        private IPAddress GetPhysicalIPAdress()
+        private IPAddress GetPhysicalIPAddress()
         {
             foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
             {
@@ -161,7 +161,7 @@ namespace LormeLix.View
             throw new Exception("No network adapters with an IPv4 address in the system!");
         }
 
-        private void MdsnBroadCast()
+        private void MdnsBroadcast()
         { 
             var query = new Message();
             query.Questions.Add(new Question
@@ -260,7 +260,7 @@ namespace LormeLix.View
                 // answers; it is not awaited because its loop runs until the dialog closes.
                 TcpReceive();
                 await TcpSend();
-                MdsnBroadCast();
+                MdnsBroadcast();
             }
         }
 

@@ -82,7 +82,7 @@ namespace LormeLix.View
                 var json = factory.GetConnectPasswordJson(password);
 
                 var control = (Application.Current.MainWindow as MainWindow).DataContext as ServiceManager;
-                control.SendCommend(json);
+                control.SendCommand(json);
             }
         }
     }
