@@ -137,7 +137,7 @@ namespace LormeLix
             // Right-click sends a back key press, but only in touch mode.
             if (IsTouchEnabled && IsTouchChecked)
             {
-                string keyJson = (new JsonFactory()).GetKeyPressJson(158);//press back
+                string keyJson = (new JsonFactory()).GetKeyPressJson(JsonConfig.KeyCodeBackKey);
                 socketClient?.Send(keyJson, SocketClientService.InfoType.Command);
             }
         }
@@ -221,18 +221,14 @@ namespace LormeLix
         {
             var position = e.GetPosition(RemoteImage);
             float scale = hostWidth / (float)RemoteImage.ActualWidth;
-            int position_x = (int)(position.X * scale);
-
-            return position_x;
+            return (int)(position.X * scale);
         }
 
         private int GetY(MouseEventArgs e)
         {
             var position = e.GetPosition(RemoteImage);
             float scale = hostHeight / (float)RemoteImage.ActualHeight;
-            int position_y = (int)(position.Y * scale);
-
-            return position_y;
+            return (int)(position.Y * scale);
         }
         #endregion
 

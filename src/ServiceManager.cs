@@ -393,9 +393,8 @@ namespace LormeLix
             string query = "System.Devices.AepService.ProtocolId:=" + AqsAllZeroconfServices
                          + " AND System.Devices.Dnssd.Domain:=\"local\""
                          + " AND System.Devices.Dnssd.ServiceName:=\"" + Config.lormelixService + "\"";
-            var aqsFilter = query;
             string[] requestedProperties = { "System.Devices.Dnssd.HostName", "System.Devices.IpAddress", "System.Devices.Dnssd.PortNumber" };
-            _deviceWatcher = DeviceInformation.CreateWatcher(aqsFilter, requestedProperties, DeviceInformationKind.AssociationEndpointService);
+            _deviceWatcher = DeviceInformation.CreateWatcher(query, requestedProperties, DeviceInformationKind.AssociationEndpointService);
 
             _deviceWatcher.Added += (DeviceWatcher sender, DeviceInformation args) =>
             {
@@ -1342,7 +1341,7 @@ namespace LormeLix
                                 int offset = 0;
                                 while (offset < data.Length)
                                 {
-                                    _webRTCService.GetSession().WebRtc.PushAudio((void*)(ptr + offset), Config.BitsPerSample, Config.SampleRate, (ulong)Config.Channels, (ulong)Config.FrameSamples);
+                                    _webRTCService.GetSession().WebRtc.PushAudio(ptr + offset, Config.BitsPerSample, Config.SampleRate, (ulong)Config.Channels, (ulong)Config.FrameSamples);
                                     offset += Config.FrameSamples * Config.SampleSize;
                                 }
                             }
@@ -1399,7 +1398,7 @@ namespace LormeLix
                                     int offset = 0;
                                     while (offset + Config.FrameSamples * Config.SampleSize <= a.BytesRecorded)
                                     {
-                                        _webRTCService.GetSession().WebRtc.PushAudio((void*)(ptr + offset), Config.BitsPerSample, Config.SampleRate, (ulong)Config.Channels, (ulong)Config.FrameSamples);
+                                        _webRTCService.GetSession().WebRtc.PushAudio(ptr + offset, Config.BitsPerSample, Config.SampleRate, (ulong)Config.Channels, (ulong)Config.FrameSamples);
                                         offset += Config.FrameSamples * Config.SampleSize;
                                     }
                                 }
@@ -1576,7 +1575,7 @@ namespace LormeLix
                                 {
                                     SharpDX.Utilities.CopyMemory(ptrTo, ptrFrom, (int)w * 4);
                                     ptrFrom = IntPtr.Add(ptrFrom, (int)w * 4);
-                                    ptrTo = IntPtr.Add(ptrTo, (int)bmpData.Stride);
+                                    ptrTo = IntPtr.Add(ptrTo, bmpData.Stride);
                                 }
                                 bitmap.UnlockBits(bmpData);
                                 Application.Current.Dispatcher.BeginInvoke((Action)(() =>

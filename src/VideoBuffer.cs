@@ -61,7 +61,7 @@ namespace LormeLix
             if (videoBuffer.Count > defaultBufferSize * 1.5)
                 frameRate = 30;
             else if (videoBuffer.Count < defaultBufferSize * 0.5)
-                frameRate = defaultBufferSize;
+                frameRate = 10;
             else
                 frameRate = 20;
         }
